@@ -1,6 +1,5 @@
 namespace USBMehrfachAusleseSoftware
 {
-    using Spire.Pdf;
     using System;
     using System.ComponentModel;
     using System.Data.SQLite;

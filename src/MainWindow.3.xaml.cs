@@ -25,7 +25,7 @@ namespace USBMehrfachAusleseSoftware
 	public partial class MainWindow : Window
 	{
 		/// <summary>
-		/// Handles a scroll of the chart: for a horizontal scroll every curve whose name is an
+		/// Handles a scroll of the chart: for a horizontal scroll every curve whose Tag is an
 		/// existing database file is reloaded, thinned to about 4000 buckets over the id range of
 		/// the visible time span; a vertical scroll only locks and unlocks the UI.
 		/// </summary>
@@ -96,12 +96,12 @@ namespace USBMehrfachAusleseSoftware
 
 							foreach (CurveItem myCurve in zcChart.GraphPane.CurveList)
 							{
-								// The curve name is used as the path of that channel's database;
+								// The curve's Tag holds the path of that channel's database;
 								// curves without such a file keep their points unchanged.
-								if (File.Exists(myCurve.Name))
+								if (File.Exists(myCurve.Tag as string))
 								{
 									myCurve.Clear();
-									SQLiteConnection db = new SQLiteConnection(string.Format("Data Source={0};Version=3;New=True;Compress=False;UTF8Encoding=True;Cache Size=5000", myCurve.Name));
+									SQLiteConnection db = new SQLiteConnection(string.Format("Data Source={0};Version=3;New=True;Compress=False;UTF8Encoding=True;Cache Size=5000", myCurve.Tag as string));
 									db.Open();
 									if (ConnectionState.Open == db.State)
 									{
@@ -111,7 +111,7 @@ namespace USBMehrfachAusleseSoftware
 										// comparison matches the stored "zeit" format; the visible
 										// range is converted back to ids, which the buckets below
 										// step through.
-										sqlCommand = string.Format("SELECT\r\n\tMIN(\"id\"),\r\n\tMAX(\"id\")\r\n\tFROM messwerte\r\n\tWHERE \"zeit\" BETWEEN '{0:yyyy-MM-dd HH:mm:ss.fff}' AND '{1:yyyy-MM-dd HH:mm:ss.fff}';", DateTime.FromOADate(newState.xAxis.Min), DateTime.FromOADate(newState.xAxis.Max));
+										sqlCommand = string.Format("SELECT\r\n\tMIN(\"id\"),\r\n\tMAX(\"id\")\r\n\tFROM messwerte\r\n\tWHERE \"zeit\" BETWEEN '{0:yyyy-MM-dd HH:mm:ss.fff}' AND '{1:yyyy-MM-dd HH:mm:ss.fff}';", DateTime.FromOADate(sender.GraphPane.XAxis.Scale.Min), DateTime.FromOADate(sender.GraphPane.XAxis.Scale.Max));
 										SQLiteCommand chartCmd = new SQLiteCommand(sqlCommand, db);
 										SQLiteDataReader chartCmdRead = chartCmd.ExecuteReader();
 										Int64 i64ID_Min = 0;
@@ -357,10 +357,10 @@ namespace USBMehrfachAusleseSoftware
 
 						foreach (CurveItem myCurve in zcChart.GraphPane.CurveList)
 						{
-							if (File.Exists(myCurve.Name))
+							if (File.Exists(myCurve.Tag as string))
 							{
 								myCurve.Clear();
-								SQLiteConnection db = new SQLiteConnection(string.Format("Data Source={0};Version=3;New=True;Compress=False;UTF8Encoding=True;Cache Size=5000", myCurve.Name));
+								SQLiteConnection db = new SQLiteConnection(string.Format("Data Source={0};Version=3;New=True;Compress=False;UTF8Encoding=True;Cache Size=5000", myCurve.Tag as string));
 								db.Open();
 								if (ConnectionState.Open == db.State)
 								{
@@ -383,7 +383,7 @@ namespace USBMehrfachAusleseSoftware
 									// Unlike the scroll handler, NULL ids are not checked here; a
 									// read failure of an empty range is caught by the outer catch
 									// and that curve and later ones are skipped.
-									sqlCommand = string.Format("SELECT\r\n\tMIN(\"id\"),\r\n\tMAX(\"id\")\r\n\tFROM messwerte\r\n\tWHERE \"zeit\" BETWEEN '{0:yyyy-MM-dd HH:mm:ss.fff}' AND '{1:yyyy-MM-dd HH:mm:ss.fff}';", DateTime.FromOADate(newState.xAxis.Min), DateTime.FromOADate(newState.xAxis.Max));
+									sqlCommand = string.Format("SELECT\r\n\tMIN(\"id\"),\r\n\tMAX(\"id\")\r\n\tFROM messwerte\r\n\tWHERE \"zeit\" BETWEEN '{0:yyyy-MM-dd HH:mm:ss.fff}' AND '{1:yyyy-MM-dd HH:mm:ss.fff}';", DateTime.FromOADate(sender.GraphPane.XAxis.Scale.Min), DateTime.FromOADate(sender.GraphPane.XAxis.Scale.Max));
 									chartCmd = new SQLiteCommand(sqlCommand, db);
 									chartCmdRead = chartCmd.ExecuteReader();
 									Int64 i64ID_Min = 0;

@@ -21,11 +21,9 @@ using ZedGraph;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using ManagedEASYBus;
+using ManagedEASYBus.EASYBusFehlerMeldungen;
 using GDUSB1000.GDUSBBackgroundWorker;
 using GDUSB1000UC;
-using Spire.Pdf;
-using Spire.Pdf.Graphics;
-using Spire.Pdf.Annotations;
 
 namespace USBMehrfachAusleseSoftware
 {
@@ -34,6 +32,366 @@ namespace USBMehrfachAusleseSoftware
     /// </summary>
     public partial class MainWindow : System.Windows.Window
     {
+        #region Felder
+        private clGDUSBEinlesen[] privArrGDUSB1000;
+        private System.ComponentModel.BackgroundWorker bgwGDUSBSuchenUndAuflisten;
+        private Thread privthLadeDaten;
+        private DispatcherTimer tmrZähler = new DispatcherTimer();
+        private System.Collections.Generic.List<wpfModulGrossAnzeige> ModulGrossAnzeigen = new System.Collections.Generic.List<wpfModulGrossAnzeige>();
+        private LineObj privloXCross;
+        private LineObj privloYCross;
+        private bool privbArbeiteAktionAb;
+        private bool privbTracheostomaGUI;
+        private bool privbLiveAnzeige;
+        private bool privbHZoom;
+        private bool privbVZoom;
+        private bool privbMouseWheelZoom;
+        private int privi32LaufendeGDUSBAufzeichnungen;
+        private string privstrLetztesVerzeichnisFürAufzeichnung;
+        private string privstrProduktName = System.Reflection.CustomAttributeExtensions.GetCustomAttribute<System.Reflection.AssemblyProductAttribute>(System.Reflection.Assembly.GetExecutingAssembly()).Product;
+        private TracheostomaStates.eStates privTracheostomaState = TracheostomaStates.eStates.NormalBreathing;
+        private DateTime privdtAufzeichnungsBeginn;
+        #endregion
+        #region Konstruktor
+        public MainWindow()
+        {
+            CultureInfo ci = new CultureInfo(Properties.Settings.Default.settingProgrammSprache);
+            Thread.CurrentThread.CurrentCulture = ci;
+            Thread.CurrentThread.CurrentUICulture = ci;
+            InitializeComponent();
+            SpracheÄndern();
+            foreach (System.Windows.Controls.ComboBoxItem pcbi in privcbSprachAuswahlBox.Items)
+            {
+                if (ci.Name == (String)pcbi.Tag)
+                {
+                    privcbSprachAuswahlBox.SelectedItem = pcbi;
+                }
+            }
+
+            bgwGDUSBSuchenUndAuflisten = new System.ComponentModel.BackgroundWorker();
+            bgwGDUSBSuchenUndAuflisten.WorkerReportsProgress = true;
+            bgwGDUSBSuchenUndAuflisten.WorkerSupportsCancellation = true;
+            bgwGDUSBSuchenUndAuflisten.DoWork += bgwGDUSBSuchenUndAuflisten_DoWork;
+            bgwGDUSBSuchenUndAuflisten.ProgressChanged += bgwGDUSBSuchenUndAuflisten_ProgressChanged;
+            bgwGDUSBSuchenUndAuflisten.RunWorkerCompleted += bgwGDUSBSuchenUndAuflisten_RunWorkerCompleted;
+
+            // The x values are OLE Automation dates, labelled by XAxis_ScaleFormatEvent.
+            zcChart.GraphPane.Title.IsVisible = false;
+            zcChart.GraphPane.XAxis.Type = ZedGraph.AxisType.Date;
+            zcChart.GraphPane.XAxis.ScaleFormatEvent += XAxis_ScaleFormatEvent;
+            // The cross-hair lines span the chart; zcChart_MouseMoveEvent moves them.
+            privloXCross = new LineObj(System.Drawing.Color.Gray, 0, 0, 0, 1);
+            privloYCross = new LineObj(System.Drawing.Color.Gray, 0, 0, 1, 0);
+            foreach (LineObj loCross in new LineObj[] { privloXCross, privloYCross })
+            {
+                loCross.Location.CoordinateFrame = CoordType.ChartFraction;
+                loCross.IsClippedToChartRect = true;
+                zcChart.GraphPane.GraphObjList.Add(loCross);
+            }
+            zcChart.ZoomEvent += zcChart_ZoomEvent;
+            // ZedGraph raises ScrollEvent, with the real orientation, before ScrollDoneEvent, whose
+            // handler has no ScrollEventArgs; the last one is handed on.
+            System.Windows.Forms.ScrollEventArgs letzteScrollEventArgs = null;
+            zcChart.ScrollEvent += delegate (object o, System.Windows.Forms.ScrollEventArgs sea) { letzteScrollEventArgs = sea; };
+            zcChart.ScrollDoneEvent += delegate (ZedGraphControl zgc, System.Windows.Forms.ScrollBar sb, ZoomState oldState, ZoomState newState)
+            {
+                zcChart_ScrollDoneEvent(zgc, sb, letzteScrollEventArgs, oldState, newState);
+            };
+            zcChart.MouseDownEvent += zcChart_MouseDownEvent;
+            zcChart.MouseMoveEvent += zcChart_MouseMoveEvent;
+            zcChart.MouseUpEvent += zcChart_MouseUpEvent;
+            zcChart.MouseDoubleClick += zcChart_MouseDoubleClick;
+
+            tmrZähler.Interval = TimeSpan.FromSeconds(1);
+            System.Windows.Application.Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
+
+            privbTracheostomaGUI = Properties.Settings.Default.settingTracheostomaGUI;
+            spTracheostoma.Visibility = privbTracheostomaGUI ? Visibility.Visible : Visibility.Collapsed;
+        }
+        #endregion
+        #region BackgroundWorker Fortschritt und Ende
+        private void bgwGDUSBSuchenUndAuflisten_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        {
+            // 0 starts a new search, 1 brings the COM port of one converter.
+            if (0 == e.ProgressPercentage)
+            {
+                tvVerfuegbareGDUSBs.Items.Clear();
+            }
+            else
+            {
+                tvVerfuegbareGDUSBs.Items.Add(new GDUSB1000UserControl((Int16)SiLabs.CP210x.ComPortNummer((String)e.UserState)));
+            }
+        }
+
+        private void bgwGDUSBSuchenUndAuflisten_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        {
+            if (null != e.Error)
+            {
+                ExceptionInfo(new StackTrace(e.Error, true), e.Error, true);
+            }
+            privbtnSucheVorhandeneGDUSB.IsEnabled = true;
+            privbtnLadeVergangeneGDUSBAufzeichnung.IsEnabled = true;
+            privbtnStarteGDUSBAufzeichnung.IsEnabled = 0 < tvVerfuegbareGDUSBs.Items.Count;
+        }
+        #endregion
+        #region Fehleranzeige
+        /// <summary>
+        /// Shows the exception with the first frame of the given stack trace in a message box, or
+        /// writes it to the trace; callable from any thread.
+        /// </summary>
+        private void ExceptionInfo(StackTrace inStackTrace, Exception inException, bool inbAnzeigen)
+        {
+            StackFrame sfFrame = inStackTrace.GetFrame(0);
+            String strText = String.Format("{0}\r\n\r\n{1} ({2}:{3})", inException.Message, sfFrame.GetMethod(), sfFrame.GetFileName(), sfFrame.GetFileLineNumber());
+            if (inbAnzeigen)
+            {
+                Dispatcher.BeginInvoke(new Action(delegate ()
+                {
+                    MessageBox.Show(strText, inException.GetType().FullName);
+                }));
+            }
+            else
+            {
+                Trace.WriteLine(strText);
+            }
+        }
+        #endregion
+        #region Sprache der Oberfläche
+        private void SpracheÄndern()
+        {
+            Title = Properties.Resources.FensterTitel;
+            privbtnSucheVorhandeneGDUSB.Content = Properties.Resources.SucheVorhandeneGDUSB;
+            privbtnStarteGDUSBAufzeichnung.Content = Properties.Resources.StarteGDUSBAufzeichnung;
+            privbtnAufzeichnungBeenden.Content = Properties.Resources.AufzeichnungStoppen;
+            privbtnLadeVergangeneGDUSBAufzeichnung.Content = Properties.Resources.LadeVergangeneGDUSBAufzeichnung;
+            privbtnZoomZurück.Content = Properties.Resources.ZoomZurück;
+            privbtnZoomRückgängig.Content = Properties.Resources.ZoomRückgängig;
+            privbtnInfo.Content = Properties.Resources.Info;
+            tIGDUSB1000Einstellungen.Header = Properties.Resources.GDUSB1000Einstellungen;
+            tIGDUSB1000EchtzeitDiagramm.Header = Properties.Resources.GDUSB1000EchtzeitDiagramm;
+            lOffsetCorrection.Content = Properties.Resources.OffsetCorrection;
+            lsPeriodenInformation.Content = Properties.Resources.PeriodenInformation;
+            zcChart.GraphPane.XAxis.Title.Text = Properties.Resources.DiagrammZeit;
+            zcChart.GraphPane.YAxis.Title.Text = Properties.Resources.DiagrammMesswert;
+            zcChart.Invalidate();
+        }
+        #endregion
+        #region GDUSB-Einstellungen aus den Programmeinstellungen
+        private GDUSB1000UC.GDUSB1000UserControl.InitGDUSB1000UserControl LadeGDUSBEinstellungen()
+        {
+            return new GDUSB1000UC.GDUSB1000UserControl.InitGDUSB1000UserControl(
+            Properties.Settings.Default.settingStartBedingung,
+            Properties.Settings.Default.settingStartSignal,
+            Properties.Settings.Default.settingStoppbedingung,
+            Properties.Settings.Default.settingStoppSignal,
+            Properties.Settings.Default.settingStoppVerzoegerungInSekunden,
+            Properties.Settings.Default.settingZyklusZeitInMilliSekunden,
+            Properties.Settings.Default.settingPreTriggerBytes,
+            Properties.Settings.Default.settingVerwendeKanalInAufzeichnung,
+            "",
+            Properties.Settings.Default.settingTriggerSchwelle5OderStoppZeitInSekunden,
+            Properties.Settings.Default.settingZeigeGrossAnzeigeBeiAufzeichnungAn);
+        }
+        #endregion
+        #region Aufzeichnung starten
+        private void privbtnStarteGDUSBAufzeichnung_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                String strVerzeichnis;
+                if (null == privArrGDUSB1000 || 0 == privArrGDUSB1000.Length || !GeneriereNächstesVerzeichnisFürAufzeichnung(out strVerzeichnis))
+                {
+                    return;
+                }
+                GDUSB1000UserControl.InitGDUSB1000UserControl Einstellungen = LadeGDUSBEinstellungen();
+                // One live curve per device, labelled with its serial number and without a database
+                // path in its Tag, so a zoom while recording keeps its points.
+                zcChart.GraphPane.CurveList.Clear();
+                zcChart.ZoomOutAll(zcChart.GraphPane);
+                zcChart.GraphPane.XAxis.Scale.MinAuto = true;
+                zcChart.GraphPane.XAxis.Scale.MaxAuto = true;
+                privbLiveAnzeige = true;
+                foreach (clGDUSBEinlesen pclGDUSBEinlesen in privArrGDUSB1000)
+                {
+                    UInt32 ui32SerienNummer;
+                    pclGDUSBEinlesen.GDUSB1000Abstrahierung.SerienNummer(out ui32SerienNummer);
+                    zcChart.GraphPane.AddCurve(ui32SerienNummer.ToString(), new PointPairList(), ColorSymbolRotator.StaticNextColor, SymbolType.None);
+                    if (Einstellungen.GrossAnzeigeAktivieren)
+                    {
+                        wpfModulGrossAnzeige GrossAnzeige = new wpfModulGrossAnzeige(ui32SerienNummer, pclGDUSBEinlesen.GDUSB1000Abstrahierung.AnzeigeBereichEinheit);
+                        GrossAnzeige.Owner = this;
+                        GrossAnzeige.Show();
+                        ModulGrossAnzeigen.Add(GrossAnzeige);
+                    }
+                    pclGDUSBEinlesen.onMessungBeendet -= GDUSB1000_onMessungBeendet;
+                    pclGDUSBEinlesen.onMessungBeendet += GDUSB1000_onMessungBeendet;
+                    pclGDUSBEinlesen.onEASYBusDatenEingegangen -= GDUSB1000_onEASYBusDatenEingegangen;
+                    pclGDUSBEinlesen.onEASYBusDatenEingegangen += GDUSB1000_onEASYBusDatenEingegangen;
+                    pclGDUSBEinlesen.onMessungWirdGespeichert -= GDUSB1000_onMessungWirdGespeichert;
+                    pclGDUSBEinlesen.onMessungWirdGespeichert += GDUSB1000_onMessungWirdGespeichert;
+                    pclGDUSBEinlesen.onAtemPeriodeAbgeschlossen -= GDUSB1000_onAtemPeriodeAbgeschlossen;
+                    pclGDUSBEinlesen.onAtemPeriodeAbgeschlossen += GDUSB1000_onAtemPeriodeAbgeschlossen;
+                    privi32LaufendeGDUSBAufzeichnungen++;
+                    pclGDUSBEinlesen.AufzeichnungStarten(strVerzeichnis, Einstellungen);
+                }
+                privdtAufzeichnungsBeginn = DateTime.Now;
+                tmrZähler.Tick -= tmrZähler_Tick;
+                tmrZähler.Tick += tmrZähler_Tick;
+                tmrZähler.Start();
+                // Held until GDUSB1000_onDatenSpeichernBeendet releases them.
+                privbtnStarteGDUSBAufzeichnung.IsEnabled = false;
+                privbtnSucheVorhandeneGDUSB.IsEnabled = false;
+                privbtnLadeVergangeneGDUSBAufzeichnung.IsEnabled = false;
+                tIGDUSB1000Einstellungen.IsEnabled = false;
+                privcbSprachAuswahlBox.IsEnabled = false;
+                privbtnInfo.IsEnabled = false;
+                privbtnAufzeichnungBeenden.IsEnabled = true;
+                if (!privbTracheostomaGUI)
+                {
+                    tcGDUSB1000.SelectedItem = tIGDUSB1000EchtzeitDiagramm;
+                }
+            }
+            catch (Exception excep)
+            {
+                StackTrace excepST = new StackTrace(true);
+                ExceptionInfo(excepST, excep, true);
+            }
+        }
+
+        private void tmrZähler_Tick(object sender, EventArgs e)
+        {
+            if (!privbTracheostomaGUI)
+            {
+                lStatus.Visibility = Visibility.Visible;
+                lStatus.Content = String.Format(Properties.Resources.AufzeichnungLäuft, (DateTime.Now - privdtAufzeichnungsBeginn).ToString(@"hh\:mm\:ss"));
+            }
+            zcChart.AxisChange();
+            zcChart.Invalidate();
+        }
+
+        /// <summary>
+        /// Adds a live value to the curve of its device (NaN on an error, as the reload does) and to
+        /// the device's large display.
+        /// </summary>
+        private void WertePaarHinzufügen(UInt32 inui32SerienNummer, DateTime indtZeitPunkt, double indblMessWert, double indblMinWert, double indblMaxWert, eEASYBusFehlerMeldungen ineFehlerCode, int ini32ErweiterterFehlerCode)
+        {
+            if (!privbLiveAnzeige)
+            {
+                return;
+            }
+            CurveItem myCurve = zcChart.GraphPane.CurveList[inui32SerienNummer.ToString()];
+            if (null != myCurve)
+            {
+                myCurve.AddPoint(indtZeitPunkt.ToOADate(), eEASYBusFehlerMeldungen.KEIN_FEHLER == ineFehlerCode ? indblMessWert : Double.NaN);
+            }
+            foreach (var item in ModulGrossAnzeigen)
+            {
+                if (item.EASYBusSerienNummer == inui32SerienNummer)
+                {
+                    item.WertAnzeigen(indblMessWert, ineFehlerCode);
+                }
+            }
+        }
+        #endregion
+        #region Vergangene Aufzeichnung laden
+        private void privbtnLadeVergangeneGDUSBAufzeichnung_Click(object sender, RoutedEventArgs e)
+        {
+            using (FolderBrowserDialog dlgVerzeichnis = new FolderBrowserDialog())
+            {
+                dlgVerzeichnis.SelectedPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), privstrProduktName);
+                if (System.Windows.Forms.DialogResult.OK == dlgVerzeichnis.ShowDialog())
+                {
+                    LadeVergangeneGDUSBAufzeichung(dlgVerzeichnis.SelectedPath);
+                    tcGDUSB1000.SelectedItem = tIGDUSB1000EchtzeitDiagramm;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Thread body: one curve per <serial>.db3 of the folder, its Tag the database path, the x
+        /// range the stored time span; zcChart_ZoomEvent then fills the curves.
+        /// </summary>
+        private void LadeVergangeneGDUSBAufzeichung(object inobjPfadZuDenDaten)
+        {
+            try
+            {
+                String[] arrDatenbanken = Directory.GetFiles((String)inobjPfadZuDenDaten, "*.db3");
+                DateTime dtMinDatum = DateTime.MaxValue;
+                DateTime dtMaxDatum = DateTime.MinValue;
+                foreach (String strDatenbank in arrDatenbanken)
+                {
+                    using (SQLiteConnection db = new SQLiteConnection(String.Format("Data Source={0};Version=3;", strDatenbank)))
+                    using (SQLiteCommand cmd = new SQLiteCommand("SELECT MIN(\"zeit\"), MAX(\"zeit\") FROM messwerte;", db))
+                    {
+                        db.Open();
+                        using (SQLiteDataReader rd = cmd.ExecuteReader())
+                        {
+                            if (rd.Read() && !rd.IsDBNull(0))
+                            {
+                                dtMinDatum = rd.GetDateTime(0) < dtMinDatum ? rd.GetDateTime(0) : dtMinDatum;
+                                dtMaxDatum = rd.GetDateTime(1) > dtMaxDatum ? rd.GetDateTime(1) : dtMaxDatum;
+                            }
+                        }
+                    }
+                }
+                Dispatcher.BeginInvoke(new Action(delegate ()
+                {
+                    foreach (String strDatenbank in arrDatenbanken)
+                    {
+                        zcChart.GraphPane.AddCurve(Path.GetFileNameWithoutExtension(strDatenbank), new PointPairList(), ColorSymbolRotator.StaticNextColor, SymbolType.None).Tag = strDatenbank;
+                    }
+                    if (dtMinDatum <= dtMaxDatum)
+                    {
+                        zcChart.GraphPane.XAxis.Scale.Min = dtMinDatum.ToOADate();
+                        zcChart.GraphPane.XAxis.Scale.Max = dtMaxDatum.ToOADate();
+                        zcChart_ZoomEvent(zcChart, null, null);
+                    }
+                }));
+            }
+            catch (Exception excep)
+            {
+                StackTrace excepST = new StackTrace(true);
+                ExceptionInfo(excepST, excep, true);
+            }
+        }
+        #endregion
+        #region Diagramm: Zoom, Fadenkreuz
+        private void privbtnZoomZurück_Click(object sender, RoutedEventArgs e)
+        {
+            zcChart.ZoomOut(zcChart.GraphPane);
+        }
+
+        private void privbtnZoomRückgängig_Click(object sender, RoutedEventArgs e)
+        {
+            zcChart.ZoomOutAll(zcChart.GraphPane);
+        }
+
+        private bool zcChart_MouseMoveEvent(ZedGraphControl sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            System.Drawing.RectangleF rcDiagramm = sender.GraphPane.Chart.Rect;
+            privloXCross.Location.X = (e.X - rcDiagramm.Left) / rcDiagramm.Width;
+            privloYCross.Location.Y = (e.Y - rcDiagramm.Top) / rcDiagramm.Height;
+            sender.Invalidate();
+            return false;
+        }
+
+        // Both return false, so ZedGraph goes on with its own zoom and pan.
+        private bool zcChart_MouseDownEvent(ZedGraphControl sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            return false;
+        }
+
+        private bool zcChart_MouseUpEvent(ZedGraphControl sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            return false;
+        }
+        #endregion
+        #region Info
+        private void privbtnInfo_Click(object sender, RoutedEventArgs e)
+        {
+            MessageBox.Show(this, String.Format("{0}\r\nVersion {1}", privstrProduktName, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version), privstrProduktName);
+        }
+        #endregion
         #region GUI-Ereignisse unterdrücken während Arbeitsaktion läuft
         private void MainWindow_PreviewQueryContinueDrag(object sender, System.Windows.QueryContinueDragEventArgs e)
         {
@@ -55,19 +413,7 @@ namespace USBMehrfachAusleseSoftware
         #region Button "Starte GDUSB-Aufzeichnung" rechts Maustaste GDUSB-Einstellungen wählen
         private void privbtnSucheVorhandeneGDUSB_MouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            wpfGDUSBEinstellungen dlgGDUSBEinstellungen = new wpfGDUSBEinstellungen(
-            new GDUSB1000UC.GDUSB1000UserControl.InitGDUSB1000UserControl(
-            Properties.Settings.Default.settingStartBedingung,
-            Properties.Settings.Default.settingStartSignal,
-            Properties.Settings.Default.settingStoppbedingung,
-            Properties.Settings.Default.settingStoppSignal,
-            Properties.Settings.Default.settingStoppVerzoegerungInSekunden,
-            Properties.Settings.Default.settingZyklusZeitInMilliSekunden,
-            Properties.Settings.Default.settingPreTriggerBytes,
-            Properties.Settings.Default.settingVerwendeKanalInAufzeichnung,
-            "",
-            Properties.Settings.Default.settingTriggerSchwelle5OderStoppZeitInSekunden,
-            Properties.Settings.Default.settingZeigeGrossAnzeigeBeiAufzeichnungAn));
+            wpfGDUSBEinstellungen dlgGDUSBEinstellungen = new wpfGDUSBEinstellungen(LadeGDUSBEinstellungen());
             dlgGDUSBEinstellungen.Owner = this;
             dlgGDUSBEinstellungen.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             bool? dlgResult = dlgGDUSBEinstellungen.ShowDialog();

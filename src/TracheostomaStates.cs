@@ -1,0 +1,13 @@
+namespace USBMehrfachAusleseSoftware
+{
+    public class TracheostomaStates
+    {
+        public enum eStates
+        {
+            NormalBreathing,
+            StoringData,
+            StoringCSVData,
+            CalculatingSystemParameters
+        }
+    }
+}
