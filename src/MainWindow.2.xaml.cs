@@ -224,24 +224,27 @@ namespace USBMehrfachAusleseSoftware
                         strLogText += String.Format("nInteger: {0} -> {1}\r\n", AusgehendesDatenPaket.IntegerWert(), EingehendesDatenPaket.IntegerWert());
                         strLogText += String.Format("nFloatWert: {0} -> {1}\r\n", AusgehendesDatenPaket.FloatWert(), EingehendesDatenPaket.FloatWert());
 
-                        // The log file sits next to the executable and is opened, appended and
-                        // closed for every exchange. This requires write access to the program
-                        // folder. Any failure is reported through ExceptionInfo and does not stop
-                        // the routing below.
-                        FileInfo applInfo = new FileInfo(Assembly.GetEntryAssembly().Location);
-                        string directory = applInfo.DirectoryName;
-                        string fileName = directory + @"\ebEASYBus.log";
-                        if (!System.IO.File.Exists(fileName))
+                        // When settingEASYBusLoggingAktiv is set, the log file sits next to the
+                        // executable and is opened, appended and closed for every exchange. This
+                        // requires write access to the program folder. Any failure is reported
+                        // through ExceptionInfo and does not stop the routing below.
+                        if (Properties.Settings.Default.settingEASYBusLoggingAktiv)
                         {
-                            FileStream myFstream = System.IO.File.Create(fileName);
-                            myFstream.Close();
-                            myFstream.Dispose();
-                        }
+                            FileInfo applInfo = new FileInfo(Assembly.GetEntryAssembly().Location);
+                            string directory = applInfo.DirectoryName;
+                            string fileName = directory + @"\ebEASYBus.log";
+                            if (!System.IO.File.Exists(fileName))
+                            {
+                                FileStream myFstream = System.IO.File.Create(fileName);
+                                myFstream.Close();
+                                myFstream.Dispose();
+                            }
 
-                        StreamWriter myStreamWriter = new StreamWriter(fileName, true);
-                        myStreamWriter.Write(strLogText); // Write string
-                        myStreamWriter.Close();
-                        myStreamWriter.Dispose();
+                            StreamWriter myStreamWriter = new StreamWriter(fileName, true);
+                            myStreamWriter.Write(strLogText); // Write string
+                            myStreamWriter.Close();
+                            myStreamWriter.Dispose();
+                        }
 
                         if (Visibility.Visible == richTextBox1.Visibility)
                         {

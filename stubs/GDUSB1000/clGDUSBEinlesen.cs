@@ -132,10 +132,6 @@ namespace GDUSB1000
         /// </summary>
         public void EinstellungenEinlesen(int ini32Durchlaeufe)
         {
-            if (ThreadLäuft)
-            {
-                return;
-            }
             privbBeenden = false;
             privthLesen = new Thread(delegate ()
             {
