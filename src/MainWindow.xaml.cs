@@ -48,7 +48,7 @@ namespace USBMehrfachAusleseSoftware
         private bool privbMouseWheelZoom;
         private int privi32LaufendeGDUSBAufzeichnungen;
         private string privstrLetztesVerzeichnisFürAufzeichnung;
-        private string privstrProduktName = System.Reflection.CustomAttributeExtensions.GetCustomAttribute<System.Reflection.AssemblyProductAttribute>(System.Reflection.Assembly.GetExecutingAssembly()).Product;
+        private string privstrProduktName = System.Windows.Forms.Application.ProductName;
         private TracheostomaStates.eStates privTracheostomaState = TracheostomaStates.eStates.NormalBreathing;
         private DateTime privdtAufzeichnungsBeginn;
         #endregion

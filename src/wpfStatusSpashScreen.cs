@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -19,7 +18,7 @@ namespace USBMehrfachAusleseSoftware
             Topmost = true;
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            Content = new Label { Content = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyProductAttribute>().Product, FontSize = 28, Margin = new Thickness(40) };
+            Content = new Label { Content = System.Windows.Forms.Application.ProductName, FontSize = 28, Margin = new Thickness(40) };
             privSplashScreen = this;
         }
 
