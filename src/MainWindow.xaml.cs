@@ -89,13 +89,21 @@ namespace USBMehrfachAusleseSoftware
                 zcChart.GraphPane.GraphObjList.Add(loCross);
             }
             zcChart.ZoomEvent += zcChart_ZoomEvent;
-            // ZedGraph raises ScrollEvent, with the real orientation, before ScrollDoneEvent, whose
-            // handler has no ScrollEventArgs; the last one is handed on.
-            System.Windows.Forms.ScrollEventArgs letzteScrollEventArgs = null;
-            zcChart.ScrollEvent += delegate (object o, System.Windows.Forms.ScrollEventArgs sea) { letzteScrollEventArgs = sea; };
+            // ZedGraph raises ScrollDoneEvent, without ScrollEventArgs, right before ScrollEvent with the
+            // real scroll bar and orientation; the two states are kept and handed on with the latter.
+            ZoomState[] arrScrollZustände = null;
             zcChart.ScrollDoneEvent += delegate (ZedGraphControl zgc, System.Windows.Forms.ScrollBar sb, ZoomState oldState, ZoomState newState)
             {
-                zcChart_ScrollDoneEvent(zgc, sb, letzteScrollEventArgs, oldState, newState);
+                arrScrollZustände = new ZoomState[] { oldState, newState };
+            };
+            zcChart.ScrollEvent += delegate (object o, System.Windows.Forms.ScrollEventArgs sea)
+            {
+                if (null != arrScrollZustände)
+                {
+                    ZoomState[] arrZustände = arrScrollZustände;
+                    arrScrollZustände = null;
+                    zcChart_ScrollDoneEvent(zcChart, (System.Windows.Forms.ScrollBar)o, sea, arrZustände[0], arrZustände[1]);
+                }
             };
             zcChart.MouseDownEvent += zcChart_MouseDownEvent;
             zcChart.MouseMoveEvent += zcChart_MouseMoveEvent;
