@@ -119,12 +119,10 @@ namespace GDUSB1000
             get { return string.Format("Data Source={0};Version=3;", privstrDatenbankDatei); }
         }
 
-        private clEASYBusDatenPaket Austausch(eEASYBusBefehl ineBefehl, double indblFloatWert)
+        private void Austausch(eEASYBusBefehl ineBefehl, double indblFloatWert)
         {
             clEASYBusDatenPaket Anfrage = new clEASYBusDatenPaket(byAdresse, ineBefehl, indblFloatWert, 0);
-            clEASYBusDatenPaket Antwort = GDUSB1000Abstrahierung.Anfrage(Anfrage);
-            onEASYBusDatenÜbertragungBeendet?.Invoke(this, new EASYBusEventArgs(privi16ComPortNummer, Anfrage, Antwort));
-            return Antwort;
+            onEASYBusDatenÜbertragungBeendet?.Invoke(this, new EASYBusEventArgs(privi16ComPortNummer, Anfrage, GDUSB1000Abstrahierung.Anfrage(Anfrage)));
         }
 
         /// <summary>
