@@ -139,7 +139,7 @@ namespace GDUSB1000UC
 
         public void SetzeAnzeigeEinheit(eEASYBusFehlerMeldungen ineFehlerCode, int ini32Einheit)
         {
-            ZeileSetzen("Einheit", ineFehlerCode, (0 <= ini32Einheit && ini32Einheit < clEASYBusDatenPaket.Einheiten.Length) ? clEASYBusDatenPaket.Einheiten[ini32Einheit] : ini32Einheit.ToString());
+            ZeileSetzen("Einheit", ineFehlerCode, clEASYBusDatenPaket.EinheitText(ini32Einheit));
         }
 
         public void SetzeAnzeigeMessArt(eEASYBusFehlerMeldungen ineFehlerCode, int ini32MessArt) { ZeileSetzen("Messart", ineFehlerCode, ini32MessArt); }

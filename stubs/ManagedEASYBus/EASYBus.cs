@@ -91,6 +91,14 @@ namespace ManagedEASYBus
     {
         public static readonly string[] Einheiten = { "°C", "°F", "%", "mbar", "bar", "Pa", "hPa", "kPa", "MPa", "psi" };
 
+        /// <summary>
+        /// Name of a unit index, else the index as text.
+        /// </summary>
+        public static string EinheitText(int ini32Einheit)
+        {
+            return (0 <= ini32Einheit && ini32Einheit < Einheiten.Length) ? Einheiten[ini32Einheit] : ini32Einheit.ToString();
+        }
+
         private byte[] privarrDatenBytes = new byte[14];
         private int privi32AnzahlBytes;
         private eEASYBusFehlerMeldungen priveFehlerCode = eEASYBusFehlerMeldungen.KEIN_FEHLER;
@@ -164,7 +172,7 @@ namespace ManagedEASYBus
                 case eEASYBusBefehl.AnzeigeBereichEinheitÜbertragung:
                 case eEASYBusBefehl.AnzeigeBereichEinheitSetzen:
                 case eEASYBusBefehl.MesswertEinheitSetzen:
-                    return (0 <= IntegerWert() && IntegerWert() < Einheiten.Length) ? Einheiten[IntegerWert()] : IntegerWert().ToString();
+                    return EinheitText(IntegerWert());
                 default:
                     return FloatWert().ToString("0.00", CultureInfo.CurrentCulture);
             }
