@@ -504,8 +504,8 @@ namespace USBMehrfachAusleseSoftware
             DirectorySecurity dSecurity = System.IO.Directory.GetAccessControl(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
 
             // Add the FileSystemAccessRule to the security settings.
-            System.Security.Principal.SecurityIdentifier identity = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
-            // Grants Everyone (WorldSid) create, read, write and delete rights, inherited by
+            System.Security.Principal.SecurityIdentifier identity = System.Security.Principal.WindowsIdentity.GetCurrent().User;
+            // Grants the current user create, read, write and delete rights, inherited by
             // subfolders and files, on the new session folder; the rule is built on a copy of the
             // Documents ACL and applied only at CreateDirectory.
             dSecurity.AddAccessRule(new FileSystemAccessRule(identity,
