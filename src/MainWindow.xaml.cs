@@ -561,11 +561,12 @@ namespace USBMehrfachAusleseSoftware
             }
             if (!isOtherThreadAlive)
             {
-                // Runs on the raising thread before the GUI is re-enabled, so the reload uses the
-                // folder set by the most recent GeneriereNächstesVerzeichnisFürAufzeichnung call.
-                LadeVergangeneGDUSBAufzeichung(privstrLetztesVerzeichnisFürAufzeichnung);
                 this.Dispatcher.BeginInvoke(new Action(delegate ()
                 {
+                    // Runs on the UI thread, which owns the chart, before the GUI is re-enabled, so
+                    // the reload uses the folder set by the most recent
+                    // GeneriereNächstesVerzeichnisFürAufzeichnung call.
+                    LadeVergangeneGDUSBAufzeichung(privstrLetztesVerzeichnisFürAufzeichnung);
                     privbtnStarteGDUSBAufzeichnung.IsEnabled = true;
                     privbtnSucheVorhandeneGDUSB.IsEnabled = true;
                     privbtnAufzeichnungBeenden.IsEnabled = false;
@@ -675,16 +676,13 @@ namespace USBMehrfachAusleseSoftware
                             break;
                         }
                     }
-                    // This assignment overwrites the result of the loop above, so only the device
-                    // that raised the event decides whether the shared recording state is torn
-                    // down.
-                    isOtherThreadAlive = pclGDUSBEinlesen.AufzeichnungLäuft;
+                    // The shared recording state is torn down only once no device records any
+                    // more.
                     if (!isOtherThreadAlive)
                     {
                         tmrZähler.Tick -= tmrZähler_Tick;
                         tmrZähler.Stop();
                         privbtnAufzeichnungBeenden.IsEnabled = false;
-                        bool bSpeichernGestartet = true;
                         if (!privbTracheostomaGUI)
                         {
                             lStatus.Visibility = System.Windows.Visibility.Visible;
@@ -697,44 +695,48 @@ namespace USBMehrfachAusleseSoftware
                         {
                             tcGDUSB1000.SelectedItem = tIGDUSB1000Einstellungen;
                         }
-                        // A device with zero or fewer records to save gets its database and
-                        // settings files deleted instead of written, so the session folder holds
-                        // only files of devices that delivered data.
-                        if (pclGDUSBEinlesen.AnzahlDerZuSpeicherndenDatensäte <= 0)
+                        // Die Graphischen Anzeigen schliessen 
+                        foreach (var item in ModulGrossAnzeigen)
                         {
-                            // Keine Daten vorhanden: leere Dateien entfernen
-                            String strSerienNummer = "";
-                            pclGDUSBEinlesen.GDUSB1000Abstrahierung.SerienNummer(out strSerienNummer);
-                            String strDatenbankDatei = privstrLetztesVerzeichnisFürAufzeichnung + "\\" + strSerienNummer + ".db3";
-                            String strEinstellungsDatei = privstrLetztesVerzeichnisFürAufzeichnung + "\\" + strSerienNummer + ".se3";
-                            if (System.IO.File.Exists(strDatenbankDatei))
-                            {
-                                System.IO.File.Delete(strDatenbankDatei);
-                            }
-                            if (System.IO.File.Exists(strEinstellungsDatei))
-                            {
-                                System.IO.File.Delete(strEinstellungsDatei);
-                            }
+                            item.Close();
+                            Thread.Sleep(0);
                         }
-                        else
-                        {
-                            // Removing before adding keeps exactly one subscription even if this
-                            // branch runs again for the same device, so the save-finished handler
-                            // fires once per device.
-                            pclGDUSBEinlesen.onDatenSpeichernBeendet -= GDUSB1000_onDatenSpeichernBeendet;
-                            pclGDUSBEinlesen.onDatenSpeichernBeendet += GDUSB1000_onDatenSpeichernBeendet;
-                            // Starting the write and reading its result happen in one property
-                            // access; bSpeichernGestartet only collects that result.
-                            bSpeichernGestartet &= pclGDUSBEinlesen.SchreibeMessWerteInDatei;
-                            // Die Graphischen Anzeigen schliessen 
-                            foreach (var item in ModulGrossAnzeigen)
-                            {
-                                item.Close();
-                                Thread.Sleep(0);
-                            }
-                            ModulGrossAnzeigen.Clear();
-                        }
+                        ModulGrossAnzeigen.Clear();
                         privbLiveAnzeige = false;
+                    }
+                    bool bSpeichernGestartet = true;
+                    // Every device that ends has its values saved, or, with zero or fewer records
+                    // to save, its database and settings files deleted instead of written, so the
+                    // session folder holds only files of devices that delivered data.
+                    if (pclGDUSBEinlesen.AnzahlDerZuSpeicherndenDatensäte <= 0)
+                    {
+                        // Keine Daten vorhanden: leere Dateien entfernen
+                        String strSerienNummer = "";
+                        pclGDUSBEinlesen.GDUSB1000Abstrahierung.SerienNummer(out strSerienNummer);
+                        String strDatenbankDatei = privstrLetztesVerzeichnisFürAufzeichnung + "\\" + strSerienNummer + ".db3";
+                        String strEinstellungsDatei = privstrLetztesVerzeichnisFürAufzeichnung + "\\" + strSerienNummer + ".se3";
+                        if (System.IO.File.Exists(strDatenbankDatei))
+                        {
+                            System.IO.File.Delete(strDatenbankDatei);
+                        }
+                        if (System.IO.File.Exists(strEinstellungsDatei))
+                        {
+                            System.IO.File.Delete(strEinstellungsDatei);
+                        }
+                        // Nothing is written, so no save-finished event follows; the GUI is
+                        // released here as that event would release it.
+                        GDUSB1000_onDatenSpeichernBeendet(pclGDUSBEinlesen, null);
+                    }
+                    else
+                    {
+                        // Removing before adding keeps exactly one subscription even if this
+                        // branch runs again for the same device, so the save-finished handler
+                        // fires once per device.
+                        pclGDUSBEinlesen.onDatenSpeichernBeendet -= GDUSB1000_onDatenSpeichernBeendet;
+                        pclGDUSBEinlesen.onDatenSpeichernBeendet += GDUSB1000_onDatenSpeichernBeendet;
+                        // Starting the write and reading its result happen in one property
+                        // access; bSpeichernGestartet only collects that result.
+                        bSpeichernGestartet &= pclGDUSBEinlesen.SchreibeMessWerteInDatei;
                     }
                 }
                 catch (Exception excep)
