@@ -59,6 +59,9 @@ namespace USBMehrfachAusleseSoftware
             CP210x.e_FehlerMeldungen eFehlerMeldungen = CP210x.VorhandeneWandlerAuflisten(CP210x.e_DORTAREN_USB_Geräte.GDUSB1000, out comPorts);
             if (CP210x.e_FehlerMeldungen.NO_ERROR == eFehlerMeldungen)
             {
+                // Only ports with a port number above 0 can be read, so only those get a reader and
+                // a control.
+                comPorts = comPorts.Where(strComPort => 0 < CP210x.ComPortNummer(strComPort)).ToArray();
                 foreach (string strComPort in comPorts)
                 {
                     bgwGDUSBSuchenUndAuflisten.ReportProgress(1, strComPort);
@@ -77,28 +80,29 @@ namespace USBMehrfachAusleseSoftware
                     }
                 }
 
-                privArrGDUSB1000 = new clGDUSBEinlesen[comPorts.Length];
+                // The new array is filled first and handed over whole, so replies handled on the UI
+                // thread meanwhile never see an empty slot.
+                clGDUSBEinlesen[] arrGDUSB1000 = new clGDUSBEinlesen[comPorts.Length];
 
-                for (int i16Index = 0; i16Index < privArrGDUSB1000.Length; ++i16Index)
+                for (int i16Index = 0; i16Index < arrGDUSB1000.Length; ++i16Index)
                 {
                     Int16 i16ComNummer = (Int16)CP210x.ComPortNummer(comPorts[i16Index]);
                     if (0 < i16ComNummer)
                     {
-                        privArrGDUSB1000[i16Index] = new clGDUSBEinlesen(i16ComNummer);
+                        arrGDUSB1000[i16Index] = new clGDUSBEinlesen(i16ComNummer);
                         // Removing the handler before adding it keeps an object from ever holding
                         // two subscriptions. With two, every bus transfer would be logged and
                         // shown twice.
-                        privArrGDUSB1000[i16Index].onEASYBusDatenÜbertragungBeendet -= MainWindow_onEASYBusDatenÜbertragungBeendet;
-                        privArrGDUSB1000[i16Index].onEASYBusDatenÜbertragungBeendet += MainWindow_onEASYBusDatenÜbertragungBeendet;
+                        arrGDUSB1000[i16Index].onEASYBusDatenÜbertragungBeendet -= MainWindow_onEASYBusDatenÜbertragungBeendet;
+                        arrGDUSB1000[i16Index].onEASYBusDatenÜbertragungBeendet += MainWindow_onEASYBusDatenÜbertragungBeendet;
                         Thread.Sleep(0);
                     }
                 }
+                privArrGDUSB1000 = arrGDUSB1000;
                 // Busy-waits until the UI thread has added one tree entry per converter. The
                 // entries come from the ReportProgress(1, port) calls above, which run on the UI
-                // thread, so this loop is the only sync between the two. If a port yields no
-                // control, this loop never ends. That can happen when ComPortNummer returns 0 or
-                // less and the slot stays null. Thread.Sleep(0) only gives up the time slice, so
-                // the loop keeps a core busy while it waits.
+                // thread, so this loop is the only sync between the two. Thread.Sleep(0) only
+                // gives up the time slice, so the loop keeps a core busy while it waits.
                 while (tvVerfuegbareGDUSBs.Items.Count < privArrGDUSB1000.Length)
                 {
                     Thread.Sleep(0);
@@ -106,8 +110,7 @@ namespace USBMehrfachAusleseSoftware
                 // Settings are only requested once every control exists. Replies reach
                 // onEASYBusDatenÜbertragungBeendet, which matches them to a control by COM port
                 // number. A reply that arrives before its control exists finds no match and is
-                // dropped. This loop also assumes every slot was filled; a null slot left by a
-                // port number of 0 or less would throw here.
+                // dropped. Every slot is filled, as only ports with a number above 0 are listed.
                 for (Int16 i16Index = 0; i16Index < privArrGDUSB1000.Length; ++i16Index)
                 {
                     privArrGDUSB1000[i16Index].EinstellungenEinlesen(1);
