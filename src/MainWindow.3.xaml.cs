@@ -139,8 +139,10 @@ namespace USBMehrfachAusleseSoftware
 											}
 											// Starts one below the minimum id, so the first bucket
 											// covers i64ID_Min - 1 .. i64ID_Min + step - 2; with
-											// step 50 and min 1001 that is 1000..1049.
-											for (Int64 i64ID_Aktuell = i64ID_Min - 1; i64ID_Aktuell < i64ID_Max; i64ID_Aktuell = i64ID_Aktuell + i64ID_Schritt)
+											// step 50 and min 1001 that is 1000..1049. The last
+											// bucket starts at or below the maximum id, so it holds
+											// the newest reading.
+											for (Int64 i64ID_Aktuell = i64ID_Min - 1; i64ID_Aktuell <= i64ID_Max; i64ID_Aktuell = i64ID_Aktuell + i64ID_Schritt)
 											{
 												// Only readings with error code 0 enter min/avg/max;
 												// each bucket yields three points at its earliest
@@ -368,7 +370,8 @@ namespace USBMehrfachAusleseSoftware
 									string sqlCommand = "SELECT\r\n\tMIN(\"zeit\"),\r\n\tMAX(\"zeit\")\r\n\tFROM messwerte;";
 									SQLiteCommand chartCmd = new SQLiteCommand(sqlCommand, db);
 									SQLiteDataReader chartCmdRead = chartCmd.ExecuteReader();
-									while (chartCmdRead.Read())
+									// An empty table gives NULL and leaves the time span unchanged.
+									while (chartCmdRead.Read() && !chartCmdRead.IsDBNull(0))
 									{
 										if (lsdtMinDatum > chartCmdRead.GetDateTime(0))
 										{
@@ -380,20 +383,22 @@ namespace USBMehrfachAusleseSoftware
 										}
 									}
 									chartCmdRead.Close();
-									// Unlike the scroll handler, NULL ids are not checked here; a
-									// read failure of an empty range is caught by the outer catch
-									// and that curve and later ones are skipped.
+									// As in the scroll handler, MIN/MAX are NULL when no reading
+									// lies in the visible range; then no bucket is built.
 									sqlCommand = string.Format("SELECT\r\n\tMIN(\"id\"),\r\n\tMAX(\"id\")\r\n\tFROM messwerte\r\n\tWHERE \"zeit\" BETWEEN '{0:yyyy-MM-dd HH:mm:ss.fff}' AND '{1:yyyy-MM-dd HH:mm:ss.fff}';", DateTime.FromOADate(sender.GraphPane.XAxis.Scale.Min), DateTime.FromOADate(sender.GraphPane.XAxis.Scale.Max));
 									chartCmd = new SQLiteCommand(sqlCommand, db);
 									chartCmdRead = chartCmd.ExecuteReader();
 									Int64 i64ID_Min = 0;
 									Int64 i64ID_Max = 0;
-									while (chartCmdRead.Read())
+									Boolean lbIDGefunden = false;
+									while (chartCmdRead.Read() && !chartCmdRead.IsDBNull(0) && !chartCmdRead.IsDBNull(1))
 									{
 										i64ID_Min = chartCmdRead.GetInt64(0);
 										i64ID_Max = chartCmdRead.GetInt64(1);
+										lbIDGefunden = true;
 									}
 									chartCmdRead.Close();
+									if (lbIDGefunden)
 									{
 										//Anzahl der Punkte
 										Int64 i64AnzahlID = i64ID_Max - i64ID_Min;
@@ -404,7 +409,7 @@ namespace USBMehrfachAusleseSoftware
 										{
 											i64ID_Schritt = 1;
 										}
-										for (Int64 i64ID_Aktuell = i64ID_Min - 1; i64ID_Aktuell < i64ID_Max; i64ID_Aktuell = i64ID_Aktuell + i64ID_Schritt)
+										for (Int64 i64ID_Aktuell = i64ID_Min - 1; i64ID_Aktuell <= i64ID_Max; i64ID_Aktuell = i64ID_Aktuell + i64ID_Schritt)
 										{
 											sqlCommand = string.Format("SELECT\r\n\tMIN(\"zeit\"),\r\n\tCOUNT (\"id\"),\r\n\tMIN(\"messwert\"),\r\n\tAVG(\"messwert\"),\r\n\tMAX(\"messwert\")\r\n\tFROM messwerte\r\n\tWHERE \"id\" BETWEEN {0} AND {1}\r\n\tAND \"messwertfehlercode\" = 0;", i64ID_Aktuell, i64ID_Aktuell + i64ID_Schritt - 1);
 											chartCmd.CommandText = sqlCommand;
@@ -488,8 +493,11 @@ namespace USBMehrfachAusleseSoftware
 						zcChart.Update();
 						Thread.Sleep(0);
 					}
-					catch
+					catch (Exception lsex)
 					{
+						StackTrace LstackTrace = new StackTrace(true);
+
+						ExceptionInfo(LstackTrace, lsex, true);
 					}
 				}));
 				oper.Completed += doZoom_Completed;
@@ -547,7 +555,10 @@ namespace USBMehrfachAusleseSoftware
 				object lObj = new object();
 				int lInt;
 				// The found object and index are not used further.
-				zcChart.GraphPane.FindNearestObject(new System.Drawing.PointF(e.X, e.Y), zcChart.CreateGraphics(), out lObj, out lInt);
+				using (Graphics gDiagramm = zcChart.CreateGraphics())
+				{
+					zcChart.GraphPane.FindNearestObject(new System.Drawing.PointF(e.X, e.Y), gDiagramm, out lObj, out lInt);
+				}
 			}
 		}
 
