@@ -247,11 +247,12 @@ namespace USBMehrfachAusleseSoftware
 			private UInt64 privui64SerienNummer;
 			private DateTime privdtStoppZeit;
 
-			public AufzeichnungBeendetEventArgs(UInt64 inui64SerienNummer, double inOADateStartZeit, Int64 ini64AnzahlDerMessWerte, string inwcPtrSchnittstellenBezeichnung)
+			public AufzeichnungBeendetEventArgs(UInt64 inui64SerienNummer, double inOADateStartZeit, Int64 ini64AnzahlDerMessWerte, UInt64 ZyklusZeitInMilliSekunden, string inwcPtrSchnittstellenBezeichnung)
 			{
 				privui64SerienNummer = inui64SerienNummer;
 				privi64AnzahlDerMessWerte = ini64AnzahlDerMessWerte;
-				privdtStoppZeit = DateTime.FromOADate(inOADateStartZeit).AddMilliseconds(ini64AnzahlDerMessWerte);
+				// One value is taken per cycle, so the values span their count times the cycle time.
+				privdtStoppZeit = DateTime.FromOADate(inOADateStartZeit).AddMilliseconds(ini64AnzahlDerMessWerte * (double)ZyklusZeitInMilliSekunden);
 				privstrSchnittstellenBezeichnung = inwcPtrSchnittstellenBezeichnung;
 			}
 
