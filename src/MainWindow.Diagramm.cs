@@ -57,7 +57,7 @@ namespace USBMehrfachAusleseSoftware
 					Dispatcher by = Dispatcher;
 
 					// Add new task into the Dispatcher event loop
-					DispatcherOperation oper = by.BeginInvoke(
+					DispatcherOperation operStatus = by.BeginInvoke(
 						DispatcherPriority.Render, (Action)(() =>
 					{
 						try
@@ -81,11 +81,11 @@ namespace USBMehrfachAusleseSoftware
 					}));
 
 					// Block main thread while the async operation is in progress
-					oper.Wait();
+					operStatus.Wait();
 					Dispatcher dc = Dispatcher;
 
 					// Add new task into the Dispatcher event loop
-					DispatcherOperation oper3 = dc.BeginInvoke(
+					DispatcherOperation operNeuLaden = dc.BeginInvoke(
 						DispatcherPriority.Send, (Action)(() =>
 					{
 						if (scrollEventArgs.ScrollOrientation == System.Windows.Forms.ScrollOrientation.HorizontalScroll)
@@ -226,7 +226,7 @@ namespace USBMehrfachAusleseSoftware
 					}));
 					// The handler is attached after BeginInvoke; this handler runs on the UI
 					// thread, so the queued reload cannot complete before the attach.
-					oper3.Completed += doZoom_Completed;
+					operNeuLaden.Completed += doZoom_Completed;
 
 				}
 				catch (Exception player)
@@ -271,7 +271,7 @@ namespace USBMehrfachAusleseSoftware
 				Dispatcher dc = Dispatcher;
 
 				// Add new task into the Dispatcher event loop
-				DispatcherOperation oper0 = dc.BeginInvoke(
+				DispatcherOperation operSperren = dc.BeginInvoke(
 					// With priority Render
 					DispatcherPriority.Render, (Action)delegate
 					{
@@ -309,11 +309,11 @@ namespace USBMehrfachAusleseSoftware
 					);
 				Thread.Sleep(0);
 				// Block main thread while the async operation is in progress
-				oper0.Wait();
+				operSperren.Wait();
 				Thread.Sleep(0);
 				Dispatcher dc1 = Dispatcher;
 				// Add new task into the Dispatcher event loop
-				DispatcherOperation oper1 = dc1.BeginInvoke(
+				DispatcherOperation operStatus = dc1.BeginInvoke(
 					// With priority Render
 					DispatcherPriority.Render, (Action)(() =>
 				{
@@ -337,12 +337,12 @@ namespace USBMehrfachAusleseSoftware
 				}));
 				Thread.Sleep(0);
 				// Block main thread while the async operation is in progress
-				oper1.Wait();
+				operStatus.Wait();
 				Thread.Sleep(0);
 				Dispatcher dc2 = Dispatcher;
 
 				// Add new task into the Dispatcher event loop
-				DispatcherOperation oper = dc2.BeginInvoke(
+				DispatcherOperation operNeuLaden = dc2.BeginInvoke(
 					DispatcherPriority.Normal, (Action)(() =>
 				{
 					try
@@ -500,7 +500,7 @@ namespace USBMehrfachAusleseSoftware
 						ExceptionInfo(LstackTrace, lsex, true);
 					}
 				}));
-				oper.Completed += doZoom_Completed;
+				operNeuLaden.Completed += doZoom_Completed;
 			}
 
 

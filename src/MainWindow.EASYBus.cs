@@ -165,7 +165,7 @@ namespace USBMehrfachAusleseSoftware
 
             try
             {
-                Action dummyStationsCallBackDelegate = null;
+                Action CallBackDelegate = null;
 
                 // The packets are copied into local objects so the handler works on its own data.
                 // It no longer depends on the instances inside the event args. The error code is
@@ -287,7 +287,7 @@ namespace USBMehrfachAusleseSoftware
                 if ((null != EingehendesDatenPaket) && (null != tvVerfuegbareGDUSBs) && (0 < tvVerfuegbareGDUSBs.Items.Count) &&
                     tvVerfuegbareGDUSBs.HasItems)
                 {
-                    bool bGDUSBWirdEntferntIn_MainWindow_XAML_cs_PerThread = false;
+                    bool bGDUSBWirdEntfernt = false;
 
                     // Lists controls by COM port number; only the first control that matches is
                     // handled. Every path inside a match ends with break, so at most one control
@@ -299,14 +299,14 @@ namespace USBMehrfachAusleseSoftware
                         {
                             if (typeof(GDUSB1000UserControl) == tvVerfuegbareGDUSBs.Items[i16Index].GetType())
                             {
-                                GDUSB1000UserControl gdusbZeitGruenConfig = (GDUSB1000UserControl)tvVerfuegbareGDUSBs.Items[i16Index];
-                                if (gdusbZeitGruenConfig.ComPortNummer == e.ComPortNummer)
+                                GDUSB1000UserControl gdusbSteuerelement = (GDUSB1000UserControl)tvVerfuegbareGDUSBs.Items[i16Index];
+                                if (gdusbSteuerelement.ComPortNummer == e.ComPortNummer)
                                 {
                                     switch (AusgehendesDatenPaket.EASYBusBefehl())
                                     {
                                         case eEASYBusBefehl.MesswerttDatenübertragung:
                                             {
-                                                gdusbZeitGruenConfig.SetzeAnzeigeWert(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeAnzeigeWert(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
                                                 // A missing sensor shows up either as
                                                 // SENSOR_UNAVAILABLE, or as
                                                 // INVALID_WIRELESSBUS_ADDRESS together with the
@@ -317,8 +317,8 @@ namespace USBMehrfachAusleseSoftware
                                                     ((Int16)eEASYBusFehlerMeldungen.INVALID_WIRELESSBUS_ADDRESS == (Int16)EingehendesDatenPaket.FehlerCode() &&
                                                      1.00000013e+08d == EingehendesDatenPaket.FloatWert()))
                                                 {
-                                                    bGDUSBWirdEntferntIn_MainWindow_XAML_cs_PerThread = true;
-                                                    gdusbZeitGruenConfig.SensorIstAbgesteckt = true;
+                                                    bGDUSBWirdEntfernt = true;
+                                                    gdusbSteuerelement.SensorIstAbgesteckt = true;
                                                 }
                                                 if (privbTracheostomaGUI)
                                                 {
@@ -353,34 +353,34 @@ namespace USBMehrfachAusleseSoftware
 
                                         case eEASYBusBefehl.SoftwareProgrammKennung:
                                             {
-                                                gdusbZeitGruenConfig.SetzeProgrammKennung(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeProgrammKennung(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.SeriennummerÜbertragung:
                                             {
-                                                gdusbZeitGruenConfig.SetzeSerienNummer(EingehendesDatenPaket.FehlerCode(), (UInt32)EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeSerienNummer(EingehendesDatenPaket.FehlerCode(), (UInt32)EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.AnzeigeBereichMinDatenübertragung:
                                         case eEASYBusBefehl.AnzeigeBereichMinÜbertragen:
                                             {
-                                                gdusbZeitGruenConfig.SetzeAnzeigeWertMin(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeAnzeigeWertMin(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.AnzeigeBereichMaxDatenübertragung:
                                         case eEASYBusBefehl.AnzeigeBereichMaxÜbertragen:
                                             {
-                                                gdusbZeitGruenConfig.SetzeAnzeigeWertMax(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeAnzeigeWertMax(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.AnzeigeBereichEinheitÜbertragung:
                                         case eEASYBusBefehl.AnzeigeBereichEinheitSetzen:
                                             {
-                                                gdusbZeitGruenConfig.SetzeAnzeigeEinheit(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeAnzeigeEinheit(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
 
                                                 if ((eEASYBusFehlerMeldungen.KEIN_FEHLER != EingehendesDatenPaket.FehlerCode()) &&
                                                     (eEASYBusBefehl.AnzeigeBereichEinheitÜbertragung == EingehendesDatenPaket.EASYBusBefehl()) &&
@@ -393,9 +393,9 @@ namespace USBMehrfachAusleseSoftware
                                                     // after this handler returns.
                                                     Dispatcher dTmp = this.Dispatcher;
 
-                                                    if (null == dummyStationsCallBackDelegate)
+                                                    if (null == CallBackDelegate)
                                                     {
-                                                        dummyStationsCallBackDelegate = delegate ()
+                                                        CallBackDelegate = delegate ()
                                                         {
                                                             try
                                                             {
@@ -414,7 +414,7 @@ namespace USBMehrfachAusleseSoftware
                                                         };
                                                     }
 
-                                                    var op = dTmp.BeginInvoke(dummyStationsCallBackDelegate, DispatcherPriority.Normal);
+                                                    var op = dTmp.BeginInvoke(CallBackDelegate, DispatcherPriority.Normal);
                                                     op.Wait(new TimeSpan(0, 0, 1));
                                                 }
                                             }
@@ -423,38 +423,38 @@ namespace USBMehrfachAusleseSoftware
                                         case eEASYBusBefehl.AnzeigeMessartDatenübertragung:
                                         case eEASYBusBefehl.AnzeigeMessartÜbertragen:
                                             {
-                                                gdusbZeitGruenConfig.SetzeAnzeigeMessArt(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeAnzeigeMessArt(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.MesswertEinheitSetzen:
                                             {
-                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.MessbereichEinheitSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.GDUSB1000Eigenschaften.MessbereichEinheitSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.MesswertMessartSetzen:
                                             {
-                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.MessbereichMessArtSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.GDUSB1000Eigenschaften.MessbereichMessArtSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.MesswertMinSetzen:
                                             {
-                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.MessbereichMinSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.GDUSB1000Eigenschaften.MessbereichMinSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.MesswertMaxSetzen:
                                             {
-                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.MessbereichMaxSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.GDUSB1000Eigenschaften.MessbereichMaxSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.MeterÜberNormalHöheNullDatenübertragung:
                                         case eEASYBusBefehl.MeterÜberNormalHöheNullSetzen:
                                             {
-                                                gdusbZeitGruenConfig.SetzeMeterÜberNormalHöhenNull(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                gdusbSteuerelement.SetzeMeterÜberNormalHöhenNull(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                             }
                                             break;
 
@@ -466,7 +466,7 @@ namespace USBMehrfachAusleseSoftware
                                                 // value are ignored here.
                                                 if (32 == (Int32)AusgehendesDatenPaket.FloatWert())
                                                 {
-                                                    gdusbZeitGruenConfig.SetzeMeterÜberNormalHöhenNullKorrekturAktiv(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                    gdusbSteuerelement.SetzeMeterÜberNormalHöhenNullKorrekturAktiv(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                                 }
                                             }
                                             break;
@@ -474,14 +474,14 @@ namespace USBMehrfachAusleseSoftware
                                         case eEASYBusBefehl.SensorOffsetDatenübertragung:
                                         case eEASYBusBefehl.SensorOffsetÜbernehmenUndSichern:
                                             {
-                                                gdusbZeitGruenConfig.SetzeOffset(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert());
+                                                gdusbSteuerelement.SetzeOffset(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert());
                                             }
                                             break;
 
                                         case eEASYBusBefehl.SensorScaleDatenübertragung:
                                         case eEASYBusBefehl.SensorScaleÜbernehmenUndSichern:
                                             {
-                                                gdusbZeitGruenConfig.SetzeScale(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert());
+                                                gdusbSteuerelement.SetzeScale(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.FloatWert());
                                             }
                                             break;
 
@@ -508,7 +508,7 @@ namespace USBMehrfachAusleseSoftware
                                                     {
                                                         case GeraeetespezifischeFunktion.eGeraeetespezifischeFunktion.ZyklusZeitSetzen:
                                                             {
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.ZyklusZeitSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.ZyklusZeitSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                                             }
                                                             break;
 
@@ -518,7 +518,7 @@ namespace USBMehrfachAusleseSoftware
                                                                 // number in hundredths. For example 250 becomes
                                                                 // 2.50.
                                                                 Double dTiefPassfilter = EingehendesDatenPaket.IntegerWert() / 100.0d;
-                                                                gdusbZeitGruenConfig.SetzeTiefPassFilter(EingehendesDatenPaket.FehlerCode(), dTiefPassfilter);
+                                                                gdusbSteuerelement.SetzeTiefPassFilter(EingehendesDatenPaket.FehlerCode(), dTiefPassfilter);
                                                             }
                                                             break;
 
@@ -527,7 +527,7 @@ namespace USBMehrfachAusleseSoftware
                                                                 Int16 i16DezimalpunktPosition = 0;
                                                                 double dSchwell_Wert_1 = 0.0;
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
 
                                                                 // The thresholds come as 16-bit integers scaled by
                                                                 // the display decimal point. The cast to Int16 wraps
@@ -535,7 +535,7 @@ namespace USBMehrfachAusleseSoftware
                                                                 // with decimal point 2 becomes 12.34.
                                                                 dSchwell_Wert_1 = ((Int16)EingehendesDatenPaket.IntegerWert() / Math.Pow(10, i16DezimalpunktPosition));
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.SchwellWert1Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_1);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.SchwellWert1Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_1);
                                                             }
                                                             break;
 
@@ -544,11 +544,11 @@ namespace USBMehrfachAusleseSoftware
                                                                 Int16 i16DezimalpunktPosition = 0;
                                                                 double dSchwell_Wert_2 = 0.0;
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
 
                                                                 dSchwell_Wert_2 = ((Int16)EingehendesDatenPaket.IntegerWert() / Math.Pow(10, i16DezimalpunktPosition));
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.SchwellWert2Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_2);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.SchwellWert2Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_2);
                                                             }
                                                             break;
 
@@ -557,11 +557,11 @@ namespace USBMehrfachAusleseSoftware
                                                                 Int16 i16DezimalpunktPosition = 0;
                                                                 double dSchwell_Wert_3 = 0.0;
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
 
                                                                 dSchwell_Wert_3 = ((Int16)EingehendesDatenPaket.IntegerWert() / Math.Pow(10, i16DezimalpunktPosition));
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.SchwellWert3Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_3);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.SchwellWert3Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_3);
                                                             }
                                                             break;
 
@@ -570,29 +570,29 @@ namespace USBMehrfachAusleseSoftware
                                                                 Int16 i16DezimalpunktPosition = 0;
                                                                 double dSchwell_Wert_4 = 0.0;
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.AnzeigeDezimalpunktPositon(out i16DezimalpunktPosition);
 
                                                                 dSchwell_Wert_4 = ((Int16)EingehendesDatenPaket.IntegerWert() / Math.Pow(10, i16DezimalpunktPosition));
 
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.SchwellWert4Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_4);
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.SchwellWert4Setzen(EingehendesDatenPaket.FehlerCode(), dSchwell_Wert_4);
                                                             }
                                                             break;
 
                                                         case GeraeetespezifischeFunktion.eGeraeetespezifischeFunktion.StoppZeitSetzen:
                                                             {
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.StoppZeitSetzen(EingehendesDatenPaket.FehlerCode(), (Int16)EingehendesDatenPaket.IntegerWert());
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.StoppZeitSetzen(EingehendesDatenPaket.FehlerCode(), (Int16)EingehendesDatenPaket.IntegerWert());
                                                             }
                                                             break;
 
                                                         case GeraeetespezifischeFunktion.eGeraeetespezifischeFunktion.StartbedingungSetzen:
                                                             {
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.StartBedingungSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.StartBedingungSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                                             }
                                                             break;
 
                                                         case GeraeetespezifischeFunktion.eGeraeetespezifischeFunktion.StoppbedingungSetzen:
                                                             {
-                                                                gdusbZeitGruenConfig.GDUSB1000Eigenschaften.StoppBedingungSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
+                                                                gdusbSteuerelement.GDUSB1000Eigenschaften.StoppBedingungSetzen(EingehendesDatenPaket.FehlerCode(), EingehendesDatenPaket.IntegerWert());
                                                             }
                                                             break;
 
@@ -600,7 +600,7 @@ namespace USBMehrfachAusleseSoftware
                                                             {
                                                                 if (1 == EingehendesDatenPaket.IntegerWert())
                                                                 {
-                                                                    var strJSON = gdusbZeitGruenConfig.GDUSB1000Eigenschaften.JSON;
+                                                                    var strJSON = gdusbSteuerelement.GDUSB1000Eigenschaften.JSON;
                                                                 }
                                                             }
                                                             break;
@@ -614,7 +614,7 @@ namespace USBMehrfachAusleseSoftware
                                     // and only when settingEntferneGDUSBOhneSensor is set. The
                                     // reader is matched by serial number instead of COM port, and
                                     // its threads end before the control leaves the list.
-                                    if (bGDUSBWirdEntferntIn_MainWindow_XAML_cs_PerThread)
+                                    if (bGDUSBWirdEntfernt)
                                     {
                                         if (!Properties.Settings.Default.settingEntferneGDUSBOhneSensor)
                                         {
@@ -625,7 +625,7 @@ namespace USBMehrfachAusleseSoftware
                                         {
                                             UInt32 nSerialNumber = 0;
                                             gdusb.GDUSB1000Abstrahierung.SerienNummer(out nSerialNumber);
-                                            if (gdusbZeitGruenConfig.SerienNummer == nSerialNumber)
+                                            if (gdusbSteuerelement.SerienNummer == nSerialNumber)
                                             {
                                                 gdusb.ThreadsBeenden(false);
                                                 break;// foreach (clGDUSBEinlesen gdusb in privArrGDUSB1000)
@@ -637,14 +637,14 @@ namespace USBMehrfachAusleseSoftware
                                         tvVerfuegbareGDUSBs.Items.RemoveAt(i16Index);
                                         break; // for (int i16Index = 0 ; i16Index < tvVerfuegbareGDUSBs.Items.Count ; ++i16Index)
                                     }
-                                    else if ((gdusbZeitGruenConfig.SensorIstAbgesteckt) && !bGDUSBWirdEntferntIn_MainWindow_XAML_cs_PerThread)
+                                    else if ((gdusbSteuerelement.SensorIstAbgesteckt) && !bGDUSBWirdEntfernt)
                                     {
-                                        gdusbZeitGruenConfig.SensorIstAbgesteckt = false;
+                                        gdusbSteuerelement.SensorIstAbgesteckt = false;
                                         foreach (clGDUSBEinlesen gdusb in privArrGDUSB1000)
                                         {
                                             UInt32 nSerialNumber = 0;
                                             gdusb.GDUSB1000Abstrahierung.SerienNummer(out nSerialNumber);
-                                            if (gdusbZeitGruenConfig.SerienNummer == nSerialNumber)
+                                            if (gdusbSteuerelement.SerienNummer == nSerialNumber)
                                             {
                                                 gdusb.EinstellungenEinlesen(1);
                                                 break; // foreach (clGDUSBEinlesen gdusb in privArrGDUSB1000)
@@ -686,7 +686,7 @@ namespace USBMehrfachAusleseSoftware
         /// </summary>
         private void GDUSB1000_onEASYBusDatenEingegangen(object source, MessDatenEventArgs e)
         {
-            Action dummyStationsCallBackDelegate = null;
+            Action CallBackDelegate = null;
 
             this.Dispatcher.BeginInvoke(new Action(delegate ()
             {
@@ -705,9 +705,9 @@ namespace USBMehrfachAusleseSoftware
             {
                 Dispatcher dTmp = this.Dispatcher;
 
-                if (null == dummyStationsCallBackDelegate)
+                if (null == CallBackDelegate)
                 {
-                    dummyStationsCallBackDelegate = delegate ()
+                    CallBackDelegate = delegate ()
                     {
                         try
                         {
@@ -730,7 +730,7 @@ namespace USBMehrfachAusleseSoftware
 
                 // Send is the highest priority. The button check therefore runs before queued
                 // Background work such as the logging handler.
-                dTmp.BeginInvoke(dummyStationsCallBackDelegate, DispatcherPriority.Send);
+                dTmp.BeginInvoke(CallBackDelegate, DispatcherPriority.Send);
             }
         }
         #endregion EASYBus

@@ -551,9 +551,9 @@ namespace USBMehrfachAusleseSoftware
             Boolean isOtherThreadAlive = false;
             // The GUI is released and the recording reloaded only when no device is still writing
             // or recording; the last device to finish triggers the reload.
-            foreach (var GDUSB1000 in privArrGDUSB1000)
+            foreach (var gdusb in privArrGDUSB1000)
             {
-                if (GDUSB1000.SchreibeThreadLäuft || GDUSB1000.AufzeichnungLäuft)
+                if (gdusb.SchreibeThreadLäuft || gdusb.AufzeichnungLäuft)
                 {
                     isOtherThreadAlive = true;
                     break;
@@ -656,21 +656,21 @@ namespace USBMehrfachAusleseSoftware
                     privi32LaufendeGDUSBAufzeichnungen--;
                     // Gucken ob noch ein anderer Thread aktiv ist da erst dann das GUI Freigeben ist
                     Boolean isOtherThreadAlive = false;
-                    UInt32 txtSerien;
-                    pclGDUSBEinlesen.GDUSB1000Abstrahierung.SerienNummer(out txtSerien);
+                    UInt32 ui32SerienNummer;
+                    pclGDUSBEinlesen.GDUSB1000Abstrahierung.SerienNummer(out ui32SerienNummer);
                     // Only the large display of the device that ended is closed here; the rest are
                     // closed and the list cleared once no recording runs.
                     foreach (var item in ModulGrossAnzeigen)
                     {
-                        if (item.EASYBusSerienNummer == txtSerien)
+                        if (item.EASYBusSerienNummer == ui32SerienNummer)
                         {
                             item.Close();
                             break;
                         }
                     }
-                    foreach (var pclGDUSBEinlesens in privArrGDUSB1000)
+                    foreach (var gdusb in privArrGDUSB1000)
                     {
-                        if (pclGDUSBEinlesens.AufzeichnungLäuft)
+                        if (gdusb.AufzeichnungLäuft)
                         {
                             isOtherThreadAlive = true;
                             break;
