@@ -54,10 +54,9 @@ namespace USBMehrfachAusleseSoftware
 					zcChart.MouseUpEvent -= zcChart_MouseUpEvent;
 					zcChart.ZoomEvent -= zcChart_ZoomEvent;
 
-					Dispatcher by = Dispatcher;
 
 					// Add new task into the Dispatcher event loop
-					DispatcherOperation operStatus = by.BeginInvoke(
+					DispatcherOperation operStatus = Dispatcher.BeginInvoke(
 						DispatcherPriority.Render, (Action)(() =>
 					{
 						try
@@ -82,16 +81,13 @@ namespace USBMehrfachAusleseSoftware
 
 					// Block main thread while the async operation is in progress
 					operStatus.Wait();
-					Dispatcher dc = Dispatcher;
 
 					// Add new task into the Dispatcher event loop
-					DispatcherOperation operNeuLaden = dc.BeginInvoke(
+					DispatcherOperation operNeuLaden = Dispatcher.BeginInvoke(
 						DispatcherPriority.Send, (Action)(() =>
 					{
 						if (scrollEventArgs.ScrollOrientation == System.Windows.Forms.ScrollOrientation.HorizontalScroll)
 						{
-							DateTime lsdtMinDatum = DateTime.MaxValue;
-							DateTime lsdtMaxDatum = DateTime.MinValue;
 							//Kurven aufbauen
 
 							foreach (CurveItem myCurve in zcChart.GraphPane.CurveList)
@@ -229,7 +225,7 @@ namespace USBMehrfachAusleseSoftware
 					operNeuLaden.Completed += doZoom_Completed;
 
 				}
-				catch (Exception player)
+				catch (Exception)
 				{
 
 				}
@@ -268,10 +264,9 @@ namespace USBMehrfachAusleseSoftware
 		{
 			if (privbArbeiteAktionAb == false)
 			{
-				Dispatcher dc = Dispatcher;
 
 				// Add new task into the Dispatcher event loop
-				DispatcherOperation operSperren = dc.BeginInvoke(
+				DispatcherOperation operSperren = Dispatcher.BeginInvoke(
 					// With priority Render
 					DispatcherPriority.Render, (Action)delegate
 					{
@@ -311,9 +306,8 @@ namespace USBMehrfachAusleseSoftware
 				// Block main thread while the async operation is in progress
 				operSperren.Wait();
 				Thread.Sleep(0);
-				Dispatcher dc1 = Dispatcher;
 				// Add new task into the Dispatcher event loop
-				DispatcherOperation operStatus = dc1.BeginInvoke(
+				DispatcherOperation operStatus = Dispatcher.BeginInvoke(
 					// With priority Render
 					DispatcherPriority.Render, (Action)(() =>
 				{
@@ -339,10 +333,9 @@ namespace USBMehrfachAusleseSoftware
 				// Block main thread while the async operation is in progress
 				operStatus.Wait();
 				Thread.Sleep(0);
-				Dispatcher dc2 = Dispatcher;
 
 				// Add new task into the Dispatcher event loop
-				DispatcherOperation operNeuLaden = dc2.BeginInvoke(
+				DispatcherOperation operNeuLaden = Dispatcher.BeginInvoke(
 					DispatcherPriority.Normal, (Action)(() =>
 				{
 					try

@@ -50,8 +50,6 @@ namespace USBMehrfachAusleseSoftware
             // carries one COM port name per converter found.
             bgwGDUSBSuchenUndAuflisten.ReportProgress(0, null);
 
-            DateTime dtSuchStart = DateTime.UtcNow;
-
             string[] comPorts;
 
             // Only GDUSB1000 converters are listed. If the listing fails, nothing below runs, the
@@ -137,9 +135,6 @@ namespace USBMehrfachAusleseSoftware
                         break;
                     }
                 }
-
-                // The total search time is measured but is not used afterwards.
-                TimeSpan tsGesamtZeit = DateTime.UtcNow - dtSuchStart;
             }
 
             // The result is 0 whether the search succeeded, found nothing or was cancelled.
@@ -313,8 +308,8 @@ namespace USBMehrfachAusleseSoftware
                                                 // exact float value 1.00000013e+08. The float is
                                                 // compared for exact equality, so a value that
                                                 // differs in any bit does not count.
-                                                if ((Int16)eEASYBusFehlerMeldungen.SENSOR_UNAVAILABLE == (Int16)EingehendesDatenPaket.FehlerCode() ||
-                                                    ((Int16)eEASYBusFehlerMeldungen.INVALID_WIRELESSBUS_ADDRESS == (Int16)EingehendesDatenPaket.FehlerCode() &&
+                                                if (eEASYBusFehlerMeldungen.SENSOR_UNAVAILABLE == EingehendesDatenPaket.FehlerCode() ||
+                                                    (eEASYBusFehlerMeldungen.INVALID_WIRELESSBUS_ADDRESS == EingehendesDatenPaket.FehlerCode() &&
                                                      1.00000013e+08d == EingehendesDatenPaket.FloatWert()))
                                                 {
                                                     bGDUSBWirdEntfernt = true;
@@ -322,7 +317,7 @@ namespace USBMehrfachAusleseSoftware
                                                 }
                                                 if (privbTracheostomaGUI)
                                                 {
-                                                    if ((UInt16)eEASYBusFehlerMeldungen.KEIN_FEHLER == (UInt16)EingehendesDatenPaket.FehlerCode())
+                                                    if (eEASYBusFehlerMeldungen.KEIN_FEHLER == EingehendesDatenPaket.FehlerCode())
                                                     {
                                                         // The tracheostoma view always shows the unit of
                                                         // converter 0. The reading is the packet text
@@ -391,8 +386,6 @@ namespace USBMehrfachAusleseSoftware
                                                     // therefore cannot run the message box during that
                                                     // wait. The wait just times out, and the box opens
                                                     // after this handler returns.
-                                                    Dispatcher dTmp = this.Dispatcher;
-
                                                     if (null == CallBackDelegate)
                                                     {
                                                         CallBackDelegate = delegate ()
@@ -414,7 +407,7 @@ namespace USBMehrfachAusleseSoftware
                                                         };
                                                     }
 
-                                                    var op = dTmp.BeginInvoke(CallBackDelegate, DispatcherPriority.Normal);
+                                                    var op = Dispatcher.BeginInvoke(CallBackDelegate, DispatcherPriority.Normal);
                                                     op.Wait(new TimeSpan(0, 0, 1));
                                                 }
                                             }
@@ -502,7 +495,7 @@ namespace USBMehrfachAusleseSoftware
                                                 // function of the request. An answer for another
                                                 // function is ignored, unless it carries an error,
                                                 // which is always passed on.
-                                                if (eGDUSBFunktion == eGDUSBFunktionEingehend || (UInt16)eEASYBusFehlerMeldungen.KEIN_FEHLER != (UInt16)EingehendesDatenPaket.FehlerCode())
+                                                if (eGDUSBFunktion == eGDUSBFunktionEingehend || eEASYBusFehlerMeldungen.KEIN_FEHLER != EingehendesDatenPaket.FehlerCode())
                                                 {
                                                     switch (eGDUSBFunktionEingehend)
                                                     {
@@ -674,8 +667,7 @@ namespace USBMehrfachAusleseSoftware
         private void MainWindow_onEASYBusDatenÜbertragungBeendet(object source, ManagedEASYBus.EASYBusEigenschaften.EASYBusEventArgs e)
         {
             Action<ManagedEASYBus.EASYBusEigenschaften.EASYBusEventArgs> methodEASYBusEventArgs = this.onEASYBusDatenÜbertragungBeendet;
-            DispatcherPriority nPriority = DispatcherPriority.Background;
-            this.Dispatcher.BeginInvoke(methodEASYBusEventArgs, nPriority, e);
+            this.Dispatcher.BeginInvoke(methodEASYBusEventArgs, DispatcherPriority.Background, e);
         }
 
         /// <summary>
@@ -703,8 +695,6 @@ namespace USBMehrfachAusleseSoftware
 
             if (privbTracheostomaGUI)
             {
-                Dispatcher dTmp = this.Dispatcher;
-
                 if (null == CallBackDelegate)
                 {
                     CallBackDelegate = delegate ()
@@ -730,7 +720,7 @@ namespace USBMehrfachAusleseSoftware
 
                 // Send is the highest priority. The button check therefore runs before queued
                 // Background work such as the logging handler.
-                dTmp.BeginInvoke(CallBackDelegate, DispatcherPriority.Send);
+                Dispatcher.BeginInvoke(CallBackDelegate, DispatcherPriority.Send);
             }
         }
         #endregion EASYBus
